@@ -1,0 +1,6 @@
+namespace pelreria.Net {
+    /// <summary>
+    /// The nested Tool.StringEventArgs needs qualifying, so this name refers to another type.
+    /// </summary>
+    public delegate void StringEventHandler(object sender, StringEventArgs e);
+}
