@@ -10,6 +10,9 @@ namespace pelreria.MyCommon {
         public string AddedString { get; set; }
     }
 
+    public class ChangedEventArgs : EventArgs {
+    }
+
     public class StringListEventArgs : EventArgs {
         public static readonly AddedEventArgs Empty;
         public System.Collections.Generic.List<string> AddedStringList { get; set; }

@@ -96,12 +96,12 @@ namespace pelreria.MyCommon {
         /// <returns>プロパティのset関数のデリゲート</returns>
         public static Action<TValue> CreatePropertySetDelegate<TValue>( this object obj , string propertyName ) {
             // The delegate is bound to obj, so each call writes that one instance's property.
-            var setter = Delegate.CreateDelegate( typeof( Action<TValue> ) , obj , @"set_" + propertyName ) as Action<TValue>;
+            var setter = Delegate.CreateDelegate( typeof( Action<TValue> ) , obj , @"set_" + propertyName , false , false ) as Action<TValue>;
             return setter;
         }
 
         public static Func<TValue> CreatePropertyGetDelegate<TValue>( this object obj , string propertyName ) {
-            var getter = Delegate.CreateDelegate( typeof( Func<TValue> ) , obj , @"get_" + propertyName ) as Func<TValue>;
+            var getter = Delegate.CreateDelegate( typeof( Func<TValue> ) , obj , @"get_" + propertyName , false , false ) as Func<TValue>;
             return getter;
         }
 

@@ -219,6 +219,8 @@ namespace pelreria.Net
                 await this.socket.SendTaskAsync(this.Encoding.GetBytes(str))
                 .ContinueWith(t =>
                 {
+                    // A failed send is rethrown here, so Sent is not raised and ExceptionHandler sees it.
+                    t.GetAwaiter().GetResult();
                     if (Sent != null)
                     {
                         StringEventArgs e = new StringEventArgs();
