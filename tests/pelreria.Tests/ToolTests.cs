@@ -100,6 +100,13 @@ namespace pelreria.Tests {
             cancel.Cancel();
 
             Assert.Same( sleeping , await Task.WhenAny( sleeping , Task.Delay( 5000 ) ) );
+
+            // A token cancelled before the start kills the process; one cancelled after the exit is harmless.
+            var cancelledFirst = Tool.InvokeProcessAsync( "/bin/sleep" , "30" , null , null , null , new CancellationToken( true ) );
+            Assert.Same( cancelledFirst , await Task.WhenAny( cancelledFirst , Task.Delay( 5000 ) ) );
+            var cancelLater = new CancellationTokenSource();
+            Assert.Equal( 0 , await Tool.InvokeProcessAsync( "/bin/true" , "" , null , null , null , cancelLater.Token ) );
+            cancelLater.Cancel();
             await Assert.ThrowsAsync<Win32Exception>( () => Tool.InvokeProcessAsync( "/no/such/program" , "" , null , null , null , CancellationToken.None ) );
         }
 

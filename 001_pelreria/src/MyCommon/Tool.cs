@@ -217,10 +217,10 @@ namespace pelreria.MyCommon {
         /// <returns></returns>
         public static Task<int> InvokeProcessAsync( string exePath , string args , IProgress<LogReport> outputReport , IProgress<LogReport> errorReport , StandardInputWriter t , CancellationToken ct ) {
             var p = new Process();
-            // Cancelling kills the process. Exited then completes the task with the exit code.
-            ct.Register( () => {
-                p.Kill();
-            } );
+            StringEventHander writeLine = ( sender , e ) => {
+                // Each SetStr call becomes one line on the child's standard input, until it exits.
+                p.StandardInput.WriteLine( e.Str );
+            };
 
             //起動するファイルのパスを指定する
             p.StartInfo.FileName = exePath;
@@ -247,13 +247,11 @@ namespace pelreria.MyCommon {
 
                 if (t != null) {
                     p.StartInfo.RedirectStandardInput = true;
-                    t.StringEvent += ( sender , e ) => {
-                        // Each SetStr call becomes one line on the child's standard input.
-                        p.StandardInput.WriteLine( e.Str );
-                    };
+                    t.StringEvent += writeLine;
                 }
                 
                 p.Exited += (sender, e) => {
+                    if (t != null) t.StringEvent -= writeLine;
                     //終了したら終了コードを返す
                     tcs.TrySetResult(p.ExitCode);
                 };
@@ -264,6 +262,12 @@ namespace pelreria.MyCommon {
 
                 //起動
                 started = p.Start();
+                // Cancelling kills the process, even when the token was cancelled before the start.
+                // Exited then completes the task with the exit code, and that ends the registration.
+                var registration = ct.Register( () => {
+                    try { p.Kill(); } catch (InvalidOperationException) { } // already exited
+                } );
+                tcs.Task.ContinueWith( _ => registration.Dispose() );
 
                 // 標準出力の読み取り
                 if (outputReport != null) {
@@ -298,6 +302,7 @@ namespace pelreria.MyCommon {
                 // A start or setup failure kills any process already running and faults the
                 // returned task.
                 if (p != null && started && !p.HasExited) p.Kill();
+                if (t != null) t.StringEvent -= writeLine;
                 tcs.SetException( ex );
             }
 

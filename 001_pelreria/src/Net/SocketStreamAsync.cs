@@ -110,7 +110,8 @@ namespace pelreria.Net
             #region 接続処理
             try
             {
-                // A new IPv4 socket is made on every call, so the previous one is replaced.
+                // A new IPv4 socket is made on every call, so the previous one is closed and replaced.
+                if (socket != null) socket.Dispose();
                 socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 // Drops partial text left from an earlier connection so it is not joined to the
                 // new stream.
