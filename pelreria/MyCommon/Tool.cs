@@ -274,13 +274,13 @@ namespace pelreria.MyCommon {
                     // Output arrives in raw chunks of up to 256 characters, not in lines.
                     // SplitBuffer can split them into lines.
                     Task.Run(() => {
-                        StreamReader srOuput = p.StandardOutput;
+                        StreamReader srOutput = p.StandardOutput;
                         char[] buffer = new char[256];
                         do {
-                            var count = srOuput.Read(buffer, 0, buffer.Length);
+                            var count = srOutput.Read(buffer, 0, buffer.Length);
                             var readed = new string(buffer, 0, count);
                             outputReport.Report(new LogReport { Log = readed });
-                        } while (!srOuput.EndOfStream);
+                        } while (!srOutput.EndOfStream);
                     });
                 }
                 

@@ -94,9 +94,9 @@ namespace pelreria.Net
         {
             if (this.Received != null)
             {
-                StringListEventArgs ex = new StringListEventArgs();
-                ex.AddedStringList = e.AddedStringList;
-                this.Received(this, ex);
+                StringListEventArgs args = new StringListEventArgs();
+                args.AddedStringList = e.AddedStringList;
+                this.Received(this, args);
             }
         }
 
@@ -118,7 +118,7 @@ namespace pelreria.Net
                 splitBuffer.Clear();
                 await socket.ConnectTaskAsync(host, port);
                 // Reset here so each new connection can raise Disconnected once more.
-                disconnectedOccured = false;
+                disconnectedOccurred = false;
             }
             catch (SocketException e)
             {
@@ -182,18 +182,18 @@ namespace pelreria.Net
             {
                 SocketException se = (SocketException)ex;
 
-                bool fl = false;
+                bool disconnected = false;
 
                 switch (se.SocketErrorCode)
                 {
                     case SocketError.ConnectionReset:
                     case SocketError.ConnectionAborted:
                     case SocketError.TimedOut:
-                        fl = true;
+                        disconnected = true;
                         break;
                 }
 
-                if (fl)
+                if (disconnected)
                 {
                     this.OnDisconnected();
                 }
@@ -236,7 +236,7 @@ namespace pelreria.Net
             }
         }
 
-        bool disconnectedOccured;
+        bool disconnectedOccurred;
         /// <summary>
         /// Disposes and clears the socket, so IsDisposed becomes true and later Receive, Send or
         /// Disconnect calls throw ObjectDisposedException until ConnectAsync runs again.
@@ -247,12 +247,12 @@ namespace pelreria.Net
             this.socket = null;
 
             //接続処理が繰り返し呼ばれた時に毎回このイベントを発生させないために使用する
-            if (disconnectedOccured) return;
+            if (disconnectedOccurred) return;
 
             if (Disconnected != null)
             {
                 Disconnected(this, EventArgs.Empty);
-                disconnectedOccured = true;
+                disconnectedOccurred = true;
             }
         }
 
