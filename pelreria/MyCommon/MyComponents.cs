@@ -55,7 +55,7 @@ namespace pelreria.MyCommon {
                         var e = new StringListEventArgs();
                         var addList = new System.Collections.Generic.List<string>(buff);
                         if (addList.Count > 0)  addList.RemoveAt( addList.Count - 1 );
-                        e.AddedStringList = new System.Collections.Generic.List<string>( addList );
+                        e.AddedStringList = addList;
                         this.AddedEvent( this.sender, e );
                     }
                     // The buffer is reset even with no subscriber, so complete pieces are lost in

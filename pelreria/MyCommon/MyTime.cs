@@ -18,11 +18,9 @@ namespace pelreria.MyCommon {
         }
 
         public static DateTime FromUnixTime( long unixTime ) {
-            var dt = UnixEpoch;
-            dt = dt.AddSeconds( unixTime );
             // The result is local time, so passing it back to ToUnixTime returns the same number
             // of seconds.
-            return dt.ToLocalTime();
+            return UnixEpoch.AddSeconds( unixTime ).ToLocalTime();
         }
 
         public static DateTime DateTimeParse( string datetimeStr ) {

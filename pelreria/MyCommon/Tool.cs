@@ -96,13 +96,11 @@ namespace pelreria.MyCommon {
         /// <returns>プロパティのset関数のデリゲート</returns>
         public static Action<TValue> CreatePropertySetDelegate<TValue>( this object obj , string propertyName ) {
             // The delegate is bound to obj, so each call writes that one instance's property.
-            var setter = Delegate.CreateDelegate( typeof( Action<TValue> ) , obj , @"set_" + propertyName , false , false ) as Action<TValue>;
-            return setter;
+            return Delegate.CreateDelegate( typeof( Action<TValue> ) , obj , @"set_" + propertyName , false , false ) as Action<TValue>;
         }
 
         public static Func<TValue> CreatePropertyGetDelegate<TValue>( this object obj , string propertyName ) {
-            var getter = Delegate.CreateDelegate( typeof( Func<TValue> ) , obj , @"get_" + propertyName , false , false ) as Func<TValue>;
-            return getter;
+            return Delegate.CreateDelegate( typeof( Func<TValue> ) , obj , @"get_" + propertyName , false , false ) as Func<TValue>;
         }
 
         /// <summary>
@@ -204,7 +202,7 @@ namespace pelreria.MyCommon {
         [Obsolete]
         public static Task<int> InvokeProcessAsync( string exePath , string args , IProgress<LogReport> outputReport , IProgress<LogReport> errorReport , StandardInputWriter t ) {
             // This token is never cancelled, so the process is never killed from here.
-            return InvokeProcessAsync( exePath , args , outputReport , errorReport , t , new CancellationTokenSource().Token );
+            return InvokeProcessAsync( exePath , args , outputReport , errorReport , t , CancellationToken.None );
         }
 
         /// <summary>

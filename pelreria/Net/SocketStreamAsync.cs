@@ -3,7 +3,6 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using pelreria.MyCommon;
-using System.Net.NetworkInformation;
 
 namespace pelreria.Net
 {
@@ -82,7 +81,7 @@ namespace pelreria.Net
         public SocketStreamAsync(string Splitter, Encoding Encoding, int receiveBufferSize)
         {
             splitBuffer = new SplitBuffer(this, Splitter);
-            this.splitBuffer.AddedEvent += new StringListEventHander(splitBuffer_AddedEvent);
+            this.splitBuffer.AddedEvent += splitBuffer_AddedEvent;
             this.Encoding = Encoding;
             this.receiveBufferSize = receiveBufferSize;
         }
@@ -178,10 +177,8 @@ namespace pelreria.Net
         /// </summary>
         private void ExceptionHandler(Exception ex)
         {
-            if (ex is SocketException)
+            if (ex is SocketException se)
             {
-                SocketException se = (SocketException)ex;
-
                 bool disconnected = false;
 
                 switch (se.SocketErrorCode)
